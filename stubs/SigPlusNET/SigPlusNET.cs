@@ -1,0 +1,153 @@
+// Stand-in for the vendor's SigPlusNET control (namespace Topaz), which drives a signature pad and is
+// served by no registry. It models one plugged-in pad holding its signature in memory, with only the
+// members TopazPlugin calls. Tests give it strokes with AddPoint/PenUp and unplug it with Plugged;
+// a run can name a file of strokes in SIGPLUS_STUB_STROKES ("x,y" lines, a blank line lifts the pen),
+// read when capture starts.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+namespace Topaz
+{
+    public class SigPlusNET : Control
+    {
+        private readonly List<List<Point>> _strokes = new List<List<Point>>();
+        private bool _penDown;
+        private int _state;
+        private int _comTest;
+        private int _logicalYSize = 2000;
+        private int _yStart;
+        private int _yStop = 2000;
+
+        /// <summary>Whether the pad is plugged in; only a plugged pad passes the com test.</summary>
+        public bool Plugged { get; set; } = true;
+
+        /// <summary>What the LCD shows: the last graphic sent, null once cleared.</summary>
+        public Bitmap LcdGraphic { get; private set; }
+
+        /// <summary>Adds a point to the current stroke while the tablet captures.</summary>
+        public void AddPoint(int x, int y)
+        {
+            lock (_strokes)
+            {
+                if (_state != 1) return;
+                if (!_penDown) _strokes.Add(new List<Point>());
+                _penDown = true;
+                _strokes[_strokes.Count - 1].Add(new Point(x, y));
+            }
+        }
+
+        public void PenUp()
+        {
+            _penDown = false;
+        }
+
+        public int GetNumberOfStrokes()
+        {
+            lock (_strokes) return _strokes.Count;
+        }
+
+        public int GetNumPointsForStroke(int stroke)
+        {
+            lock (_strokes) return _strokes[stroke].Count;
+        }
+
+        public int GetPointXValue(int stroke, int point)
+        {
+            lock (_strokes) return _strokes[stroke][point].X;
+        }
+
+        public int GetPointYValue(int stroke, int point)
+        {
+            lock (_strokes) return _strokes[stroke][point].Y;
+        }
+
+        public void ClearTablet()
+        {
+            lock (_strokes) _strokes.Clear();
+            _penDown = false;
+        }
+
+        /// <summary>With the com test on, the state becomes 1 only when the pad answers.</summary>
+        public void SetTabletState(int state)
+        {
+            _state = state == 1 && _comTest == 1 && !Plugged ? 0 : state;
+            var input = Environment.GetEnvironmentVariable("SIGPLUS_STUB_STROKES");
+            if (_state == 1 && _comTest == 0 && File.Exists(input))
+            {
+                foreach (var line in File.ReadAllLines(input))
+                {
+                    var xy = line.Split(',');
+                    if (xy.Length == 2) AddPoint(int.Parse(xy[0]), int.Parse(xy[1]));
+                    else PenUp();
+                }
+                PenUp();
+            }
+        }
+
+        public int GetTabletState()
+        {
+            return _state;
+        }
+
+        public void SetTabletComTest(int comTest)
+        {
+            _comTest = comTest;
+        }
+
+        public int GetTabletLogicalXSize()
+        {
+            return 2000;
+        }
+
+        public int GetTabletLogicalYSize()
+        {
+            return _logicalYSize;
+        }
+
+        public void SetTabletLogicalYSize(int size)
+        {
+            _logicalYSize = size;
+        }
+
+        public int GetTabletYStart()
+        {
+            return _yStart;
+        }
+
+        public void SetTabletYStart(int yStart)
+        {
+            _yStart = yStart;
+        }
+
+        public int GetTabletYStop()
+        {
+            return _yStop;
+        }
+
+        public void SetTabletYStop(int yStop)
+        {
+            _yStop = yStop;
+        }
+
+        public void SetLCDCaptureMode(int mode)
+        {
+        }
+
+        public void LCDClear()
+        {
+            LcdGraphic = null;
+        }
+
+        public void LCDRefresh(int mode, int x, int y, int width, int height)
+        {
+        }
+
+        public void LCDSendGraphic(int destination, int mode, int x, int y, Bitmap graphic)
+        {
+            LcdGraphic = new Bitmap(graphic);
+        }
+    }
+}
