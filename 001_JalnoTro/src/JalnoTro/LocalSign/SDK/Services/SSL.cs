@@ -90,9 +90,10 @@ namespace JalnoTro.LocalSign.SDK.Services
                     KeyContainerName = BitConverter.ToString(SHA256.Create().ComputeHash(bcCert.GetTbsCertificate())).Replace("-", ""),
                     Flags = CspProviderFlags.UseMachineKeyStore
                 };
-                using (var key = new RSACryptoServiceProvider(container) { PersistKeyInCsp = true })
+                using (var key = new RSACryptoServiceProvider(container))
                 {
                     key.ImportParameters(((RSA)cert.PrivateKey).ExportParameters(true));
+                    key.PersistKeyInCsp = true;
                 }
             }
 
@@ -133,7 +134,7 @@ namespace JalnoTro.LocalSign.SDK.Services
         private static X509Certificate2[] _findLocalSignCerts(X509Store store)
         {
             return store.Certificates.Cast<X509Certificate2>()
-                .Where(c => new X500DistinguishedName(c.SubjectName).Name == new X500DistinguishedName(SubjectName).Name)
+                .Where(c => c.SubjectName.RawData.SequenceEqual(new X509Name(SubjectName).GetDerEncoded()))
                 .ToArray();
         }
 
