@@ -208,10 +208,10 @@ namespace TopazPlugin
                     // pen-up marker.
                     if (y < this.Tablet.GetTabletLogicalYSize())
                     {
-                        // A point is sent only when both x and y differ from the previous point.
+                        // A point is sent when its x or its y differs from the previous point.
                         // The time of the send keeps the connectivity check from running while the
                         // pen moves.
-                        if (x != this.lastX && y != this.lastY)
+                        if (x != this.lastX || y != this.lastY)
                         {
                             this.lastPointTime = DateTime.UtcNow;
                             if (this.PointData != null)

@@ -1,13 +1,14 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Dynamic;
 using System.Linq;
 
 namespace System.Web.Helpers {
     /// <summary>
-    /// A JSON array as a dynamic object: items are wrapped like DynamicJsonObject's values.
+    /// A JSON array for dynamic code: items are wrapped like DynamicJsonObject's values. Not a
+    /// DynamicObject, so that the serializer writes it as an array and not through
+    /// DynamicJavaScriptConverter.
     /// </summary>
-    public class DynamicJsonArray : DynamicObject, IEnumerable<object> {
+    public class DynamicJsonArray : IEnumerable<object> {
         private readonly object[] _arrayValues;
 
         public DynamicJsonArray(object[] arrayValues) {
@@ -20,14 +21,6 @@ namespace System.Web.Helpers {
 
         public dynamic this[int index] {
             get { return _arrayValues[index]; }
-        }
-
-        public override bool TryConvert(ConvertBinder binder, out object result) {
-            if (binder.Type.IsAssignableFrom(_arrayValues.GetType())) {
-                result = _arrayValues;
-                return true;
-            }
-            return base.TryConvert(binder, out result);
         }
 
         public static implicit operator object[](DynamicJsonArray obj) {
