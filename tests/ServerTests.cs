@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Concurrent;
+using System.Drawing;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using JalnoTro.LocalSign.SDK.Services;
+using Microsoft.AspNet.SignalR.Client;
+using Newtonsoft.Json.Linq;
+using Topaz;
+using Xunit;
+using Sdk = JalnoTro.LocalSign.SDK;
+
+namespace LocalSign.Tests
+{
+    /// <summary>LocalSign with a certificate bound to its port, as -regenSSL leaves it.</summary>
+    public class ServerFixture
+    {
+        public ServerFixture()
+        {
+            if (new SSL().ValidateCerts() != CertNotificationLevel.NO_ACTION_NEEDED)
+            {
+                new SSL().GenerateSelfSignedSSLCert();
+            }
+        }
+
+        public Sdk.LocalSign Start(string pluginFile, string configuration)
+        {
+            var localSign = Sdk.LocalSign.GetInstance();
+            localSign.PluginInfo = localSign.GetAvailablePlugins().Single(p => p.PluginPath.EndsWith(pluginFile));
+            localSign.InitializePlugin(configuration);
+            return localSign;
+        }
+    }
+
+    /// <summary>A SignalR 2 client on one hub, as a web page or the emulator holds it; it keeps
+    /// every call the server makes.</summary>
+    sealed class HubClient : IDisposable
+    {
+        private readonly HubConnection _connection = new HubConnection(Sdk.Utils.LocalSignSignalrUrl);
+        public readonly ConcurrentQueue<string> Calls = new ConcurrentQueue<string>();
+        public readonly IHubProxy Hub;
+
+        public HubClient(string hub, params string[] methods)
+        {
+            Hub = _connection.CreateHubProxy(hub);
+            foreach (var method in methods)
+            {
+                Hub.On<JToken>(method, arg => Calls.Enqueue(method + " " + arg.ToString(Newtonsoft.Json.Formatting.None)));
+            }
+            _connection.Start().Wait();
+        }
+
+        public void Invoke(string method, params object[] args)
+        {
+            Hub.Invoke(method, args).Wait();
+        }
+
+        /// <summary>The calls received, once count of them have arrived (or after 10 s).</summary>
+        public string[] Await(int count)
+        {
+            for (var i = 0; i < 100 && Calls.Count < count; i++) Thread.Sleep(100);
+            return Calls.ToArray();
+        }
+
+        public void Dispose()
+        {
+            _connection.Stop();
+        }
+    }
+
+    class TopazPad : TopazPlugin.TopazPlugin
+    {
+        public static SigPlusNET Tablet => _TabletInstance;
+    }
+
+    public class ServerTests : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+
+        public ServerTests(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void TopazStrokesReachAWebPageScaledIntoItsSignatureArea()
+        {
+            _server.Start("TopazPlugin.dll", "{\"Model\":\"SignatureGemLCD1X5\"}");
+            using (var page = new HubClient("localSignHub", "padInformation", "signatureData"))
+            {
+                // The 1x5 LCD's logical area is 2000 x 1820 once configured: half size fits 1000 x 910;
+                // the pad name is cut to 15 characters.
+                page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 1000, h = 910 }, documentName = "Lease", signatoryName = "Ann" });
+                Assert.Contains("\"name\":\"Topaz Signature\"", page.Await(1)[0]);
+
+                TopazPad.Tablet.AddPoint(100, 100);
+                TopazPad.Tablet.AddPoint(200, 100);
+                // The pen is up for longer than a sampler tick, as a hand lifts it.
+                Thread.Sleep(100);
+                TopazPad.Tablet.PenUp();
+                TopazPad.Tablet.AddPoint(300, 300);
+
+                Assert.Equal(new[]
+                {
+                    "signatureData {\"x\":50,\"y\":50}", "signatureData {\"x\":100,\"y\":50}",
+                    "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":150,\"y\":150}"
+                }, page.Await(5).Skip(1));
+                page.Invoke("stopSignature");
+            }
+        }
+
+        [Fact]
+        public void AHubMethodThatThrowsGivesTheCallerAnErrorAndTheServerGoesOn()
+        {
+            _server.Start("TopazPlugin.dll", "{\"Model\":\"SigLite1X5\"}");
+            using (var page = new HubClient("localSignHub", "padInformation"))
+            {
+                var error = Assert.ThrowsAny<Exception>(() => page.Invoke("startSignature", new { fieldId = "f1", size = new { w = "wide", h = 1 } }));
+                Assert.Contains("Input string was not in a correct format", error.GetBaseException().Message);
+
+                page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 100, h = 100 } });
+                Assert.Contains("Topaz SigLite1X\"", page.Await(1).Single());
+                page.Invoke("stopSignature");
+            }
+        }
+
+        [Fact]
+        public void TheDesktopPluginForwardsTheEmulatorsPointsAndConnectionToWebPages()
+        {
+            var localSign = _server.Start("DesktopPlugin.exe", null);
+            using (var page = new HubClient("localSignHub", "signatureData", "padConnectedChanged"))
+            using (var emulator = new HubClient("emulatorIpcHub"))
+            {
+                var clears = 0;
+                emulator.Hub.On("ClearSignature", () => Interlocked.Increment(ref clears));
+                // The emulator's 667 x 333 area at about half size.
+                page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 334, h = 167 } });
+
+                emulator.Invoke("OnData", new Point(-1, -1));
+                emulator.Invoke("OnData", new Point(100, 50));
+                emulator.Invoke("OnConnectedChanged", false);
+
+                var calls = page.Await(3).Where(c => !c.StartsWith("padConnectedChanged true")).ToArray();
+                Assert.Equal(new[] { "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":50,\"y\":25}", "padConnectedChanged false" }, calls);
+                Assert.True(clears >= 1);
+                page.Invoke("stopSignature");
+            }
+            localSign.Dispose();
+        }
+
+        [Fact]
+        public void TheSelfHostedPageIsServedToOtherOrigins()
+        {
+            _server.Start("TopazPlugin.dll", "{\"Model\":\"SigLite1X5\"}");
+            var client = new WebClient();
+            client.Headers.Add("Origin", "https://example.test");
+
+            Assert.Contains("JalnoTro LocalSign Service", client.DownloadString(Sdk.Utils.LocalSignSignalrUrl + "/"));
+            Assert.Equal("https://example.test", client.ResponseHeaders["Access-Control-Allow-Origin"]);
+            var missing = Assert.Throws<WebException>(() => client.DownloadString(Sdk.Utils.LocalSignSignalrUrl + "/Plugins/"));
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
+        }
+    }
+}
