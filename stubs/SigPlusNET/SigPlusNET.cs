@@ -2,11 +2,12 @@
 // served by no registry. It models one plugged-in pad holding its signature in memory, with only the
 // members TopazPlugin calls. Tests give it strokes with AddPoint/PenUp and unplug it with Plugged;
 // a run can name a file of strokes in SIGPLUS_STUB_STROKES ("x,y" lines, a blank line lifts the pen),
-// read when capture starts.
+// read when capture starts and drawn one stroke every fifth sample, as a hand signs.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Topaz
@@ -14,6 +15,8 @@ namespace Topaz
     public class SigPlusNET : Control
     {
         private readonly List<List<Point>> _strokes = new List<List<Point>>();
+        private readonly Queue<List<Point>> _input = new Queue<List<Point>>();
+        private int _samples;
         private bool _penDown;
         private int _state;
         private int _comTest;
@@ -46,12 +49,21 @@ namespace Topaz
 
         public int GetNumberOfStrokes()
         {
-            lock (_strokes) return _strokes.Count;
+            lock (_strokes)
+            {
+                if (_input.Count > 0 && ++_samples % 5 == 0)
+                {
+                    _input.Dequeue().ForEach(p => AddPoint(p.X, p.Y));
+                    PenUp();
+                }
+                return _strokes.Count;
+            }
         }
 
+        /// <summary>0 for a stroke that is not there.</summary>
         public int GetNumPointsForStroke(int stroke)
         {
-            lock (_strokes) return _strokes[stroke].Count;
+            lock (_strokes) return stroke >= 0 && stroke < _strokes.Count ? _strokes[stroke].Count : 0;
         }
 
         public int GetPointXValue(int stroke, int point)
@@ -77,13 +89,16 @@ namespace Topaz
             var input = Environment.GetEnvironmentVariable("SIGPLUS_STUB_STROKES");
             if (_state == 1 && _comTest == 0 && File.Exists(input))
             {
-                foreach (var line in File.ReadAllLines(input))
+                lock (_strokes)
                 {
-                    var xy = line.Split(',');
-                    if (xy.Length == 2) AddPoint(int.Parse(xy[0]), int.Parse(xy[1]));
-                    else PenUp();
+                    _input.Clear();
+                    _input.Enqueue(new List<Point>());
+                    foreach (var xy in File.ReadAllLines(input).Select(line => line.Split(',')))
+                    {
+                        if (xy.Length == 2) _input.Last().Add(new Point(int.Parse(xy[0]), int.Parse(xy[1])));
+                        else _input.Enqueue(new List<Point>());
+                    }
                 }
-                PenUp();
             }
         }
 
