@@ -14,6 +14,13 @@ namespace LocalSign.Tests
         {
             public SigPlusNET Pad => Tablet;
             public void Verify() => VerifyDeviceConnectivity();
+
+            /// <summary>Starts on a fresh pad: plugins share one, which Configure narrows.</summary>
+            public new void Initialize()
+            {
+                DisposeTabletInstance();
+                base.Initialize();
+            }
         }
 
         private static void WithPlugin(string model, Action<Plugin> test)
