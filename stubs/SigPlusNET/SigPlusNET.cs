@@ -85,9 +85,10 @@ namespace Topaz
         /// <summary>With the com test on, the state becomes 1 only when the pad answers.</summary>
         public void SetTabletState(int state)
         {
+            var capturing = _state != 1 && state == 1 && _comTest == 0;
             _state = state == 1 && _comTest == 1 && !Plugged ? 0 : state;
             var input = Environment.GetEnvironmentVariable("SIGPLUS_STUB_STROKES");
-            if (_state == 1 && _comTest == 0 && File.Exists(input))
+            if (capturing && File.Exists(input))
             {
                 lock (_strokes)
                 {
