@@ -26,9 +26,13 @@ namespace JalnoTro.LocalSign.WinApp
         private void MainForm_Load(object sender, EventArgs e)
         {
             _localSign = SDK.LocalSign.GetInstance();
-            // Plugins raise this on their own threads.
-            _localSign.SignatureDeviceConnectedChanged = connected => BeginInvoke((Action)(() =>
-                PluginControl.Status = connected ? Status.Started : Status.Warning));
+            // Plugins raise this on their own threads too, and during InitializePlugin on this one,
+            // where it must come before the outcome of the initialization.
+            _localSign.SignatureDeviceConnectedChanged = connected =>
+            {
+                Action show = () => PluginControl.Status = connected ? Status.Started : Status.Warning;
+                if (InvokeRequired) BeginInvoke(show); else show();
+            };
 
             _initialize();
         }

@@ -262,7 +262,8 @@ namespace Microsoft.AspNet.SignalR.Infrastructure
                         ConnectionTimeout = 110.0,
                         TryWebSockets = false,
                         ProtocolVersion = protocol != null && decimal.TryParse(protocol, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var version) && version >= 1.4m && version <= 2.1m ? protocol : "1.5",
-                        TransportConnectTimeout = 5.0,
+                        // Generous: the first TLS handshake of a freshly started Mono process can be slow.
+                        TransportConnectTimeout = 30.0,
                         LongPollDelay = 0.0
                     });
                     break;
