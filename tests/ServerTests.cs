@@ -1,9 +1,14 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using JalnoTro.LocalSign.WinApp;
+using JalnoTro.LocalSign.WinApp.Controls;
 using JalnoTro.LocalSign.SDK.Services;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json.Linq;
@@ -56,10 +61,10 @@ namespace LocalSign.Tests
             Hub.Invoke(method, args).Wait();
         }
 
-        /// <summary>The calls received, once count of them have arrived (or after 10 s).</summary>
-        public string[] Await(int count)
+        /// <summary>The calls received, once one starting with last has arrived (or after 10 s).</summary>
+        public string[] Await(string last)
         {
-            for (var i = 0; i < 100 && Calls.Count < count; i++) Thread.Sleep(100);
+            for (var i = 0; i < 100 && !Calls.Any(c => c.StartsWith(last)); i++) Thread.Sleep(100);
             return Calls.ToArray();
         }
 
@@ -92,7 +97,7 @@ namespace LocalSign.Tests
                 // The 1x5 LCD's logical area is 2000 x 1820 once configured: half size fits 1000 x 910;
                 // the pad name is cut to 15 characters.
                 page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 1000, h = 910 }, documentName = "Lease", signatoryName = "Ann" });
-                Assert.Contains("\"name\":\"Topaz Signature\"", page.Await(1)[0]);
+                Assert.Contains("\"name\":\"Topaz Signature\"", page.Await("padInformation")[0]);
 
                 TopazPad.Tablet.AddPoint(100, 100);
                 TopazPad.Tablet.AddPoint(200, 100);
@@ -105,7 +110,7 @@ namespace LocalSign.Tests
                 {
                     "signatureData {\"x\":50,\"y\":50}", "signatureData {\"x\":100,\"y\":50}",
                     "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":150,\"y\":150}"
-                }, page.Await(5).Skip(1));
+                }, page.Await("signatureData {\"x\":150").Skip(1));
                 page.Invoke("stopSignature");
             }
         }
@@ -120,7 +125,7 @@ namespace LocalSign.Tests
                 Assert.Contains("Input string was not in a correct format", error.GetBaseException().Message);
 
                 page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 100, h = 100 } });
-                Assert.Contains("Topaz SigLite1X\"", page.Await(1).Single());
+                Assert.Contains("Topaz SigLite1X\"", page.Await("padInformation").Single());
                 page.Invoke("stopSignature");
             }
         }
@@ -141,12 +146,80 @@ namespace LocalSign.Tests
                 emulator.Invoke("OnData", new Point(100, 50));
                 emulator.Invoke("OnConnectedChanged", false);
 
-                var calls = page.Await(3).Where(c => !c.StartsWith("padConnectedChanged true")).ToArray();
+                var calls = page.Await("padConnectedChanged false").Where(c => !c.StartsWith("padConnectedChanged true")).ToArray();
                 Assert.Equal(new[] { "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":50,\"y\":25}", "padConnectedChanged false" }, calls);
                 Assert.True(clears >= 1);
                 page.Invoke("stopSignature");
             }
             localSign.Dispose();
+        }
+
+        [Fact]
+        public void TheMainWindowStartsTheConfiguredPluginAndTheServer()
+        {
+            var topaz = Sdk.LocalSign.GetInstance().GetAvailablePlugins().Single(p => p.PluginPath.EndsWith("TopazPlugin.dll"));
+            GlobalConfig.With(topaz.Name, "{\"Model\":\"SigLite1X5\"}", () =>
+            {
+                using (var window = new MainForm())
+                {
+                    window.Show();
+                    Application.DoEvents();
+
+                    var controls = window.Controls.OfType<ComponentStartupControl>().OrderBy(c => c.TabIndex).ToArray();
+                    Assert.Equal(new[] { "JalnoTro LocalSign Service", "Plugin Signing Provider" }, controls.Select(c => c.HeaderText));
+                    Assert.All(controls, c => Assert.Equal(ComponentStartupControl.ComponentStatus.Started, c.Status));
+                    Assert.Equal(typeof(TopazPlugin.TopazPlugin), Sdk.LocalSign.GetInstance().PluginInfo.Type);
+                    window.Hide();
+                }
+            });
+            Sdk.LocalSign.GetInstance().SignatureDeviceConnectedChanged = null;
+        }
+
+        [Fact]
+        public void TheEmulatorWindowSendsStrokesAndConnectionChangesAndIsClearedByTheServer()
+        {
+            var localSign = _server.Start("DesktopPlugin.exe", null);
+            using (var page = new HubClient("localSignHub", "signatureData", "padConnectedChanged"))
+            using (var emulator = new DesktopPlugin.MainForm())
+            {
+                emulator.Show();
+                var signingBox = emulator.Controls.Find("SigningBox", true).Single();
+                var paths = typeof(DesktopPlugin.MainForm).GetField("paths", BindingFlags.NonPublic | BindingFlags.Instance);
+                Pump(() => signingBox.Visible);
+                page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 667, h = 333 } });
+
+                // Each message goes in a request of its own: one at a time keeps their order.
+                Raise(emulator, "SigningBox_MouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 20, 0));
+                Pump(() => page.Calls.Any(c => c.StartsWith("signatureData")));
+                Raise(emulator, "SigningBox_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, 30, 40, 0));
+                Pump(() => page.Calls.Count(c => c.StartsWith("signatureData")) == 2);
+                ((Button)emulator.Controls.Find("btnToggleConnected", true).Single()).PerformClick();
+                Raise(emulator, "SigningBox_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, 50, 60, 0));
+
+                // Both emulators, this one and the plugin's process, report true when they connect.
+                Assert.Equal(new[] { "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":30,\"y\":40}", "padConnectedChanged false" },
+                    page.Await("padConnectedChanged false").Where(c => !c.StartsWith("padConnectedChanged true")));
+                Assert.Single((IList)paths.GetValue(emulator));
+                page.Invoke("stopSignature");
+                Pump(() => ((IList)paths.GetValue(emulator)).Count == 0);
+            }
+            localSign.Dispose();
+        }
+
+        private static void Raise(Form form, string handler, EventArgs e)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, e });
+        }
+
+        /// <summary>Runs the window's messages until the condition holds (at most 20 s).</summary>
+        private static void Pump(Func<bool> condition)
+        {
+            for (var i = 0; i < 400 && !condition(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
         }
 
         [Fact]
