@@ -99,6 +99,7 @@ namespace LocalSign.Tests
                 page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 1000, h = 910 }, documentName = "Lease", signatoryName = "Ann" });
                 Assert.Contains("\"name\":\"Topaz Signature\"", page.Await("padInformation")[0]);
 
+                // A sample taken before the first stroke sends a pen-up marker first.
                 TopazPad.Tablet.AddPoint(100, 100);
                 TopazPad.Tablet.AddPoint(200, 100);
                 // The pen is up for longer than a sampler tick, as a hand lifts it.
@@ -110,7 +111,7 @@ namespace LocalSign.Tests
                 {
                     "signatureData {\"x\":50,\"y\":50}", "signatureData {\"x\":100,\"y\":50}",
                     "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":150,\"y\":150}"
-                }, page.Await("signatureData {\"x\":150").Skip(1));
+                }, page.Await("signatureData {\"x\":150").Skip(1).SkipWhile(c => c == "signatureData {\"x\":-1,\"y\":-1}"));
                 page.Invoke("stopSignature");
             }
         }

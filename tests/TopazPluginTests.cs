@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Topaz;
 using Xunit;
@@ -63,7 +64,9 @@ namespace LocalSign.Tests
 
                 lock (points)
                 {
-                    Assert.Equal(new[] { new Point(10, 10), new Point(20, 10), new Point(-1, -1), new Point(50, 30), new Point(-1, -1), new Point(60, 40) }, points);
+                    // A sample taken before the first stroke sends a pen-up marker first.
+                    Assert.Equal(new[] { new Point(10, 10), new Point(20, 10), new Point(-1, -1), new Point(50, 30), new Point(-1, -1), new Point(60, 40) },
+                        points.SkipWhile(p => p == new Point(-1, -1)));
                 }
             });
         }
