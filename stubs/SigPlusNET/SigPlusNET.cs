@@ -27,9 +27,6 @@ namespace Topaz
         /// <summary>Whether the pad is plugged in; only a plugged pad passes the com test.</summary>
         public bool Plugged { get; set; } = true;
 
-        /// <summary>What the LCD shows: the last graphic sent, null once cleared.</summary>
-        public Bitmap LcdGraphic { get; private set; }
-
         /// <summary>Adds a point to the current stroke while the tablet captures.</summary>
         public void AddPoint(int x, int y)
         {
@@ -154,7 +151,6 @@ namespace Topaz
 
         public void LCDClear()
         {
-            LcdGraphic = null;
         }
 
         public void LCDRefresh(int mode, int x, int y, int width, int height)
@@ -163,7 +159,6 @@ namespace Topaz
 
         public void LCDSendGraphic(int destination, int mode, int x, int y, Bitmap graphic)
         {
-            LcdGraphic = new Bitmap(graphic);
         }
     }
 }
