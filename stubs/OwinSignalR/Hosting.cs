@@ -187,14 +187,20 @@ namespace Microsoft.Owin.Hosting
         /// </summary>
         public static IDisposable Start(string url)
         {
-            var startup = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(assembly => { try { return assembly.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); } })
+            var startup = LoadedTypes()
                 .First(t => t.Name == "Startup" && t.GetMethod("Configuration", new[] { typeof(IAppBuilder) }) != null);
 
             var app = new AppBuilder();
             startup.GetMethod("Configuration", new[] { typeof(IAppBuilder) }).Invoke(Activator.CreateInstance(startup), new object[] { app });
             app.Start(url);
             return app;
+        }
+
+        /// <summary>The types of every loaded assembly, less those that cannot be loaded.</summary>
+        internal static IEnumerable<Type> LoadedTypes()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(assembly => { try { return assembly.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); } });
         }
     }
 }

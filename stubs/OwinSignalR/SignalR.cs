@@ -381,8 +381,7 @@ namespace Microsoft.AspNet.SignalR.Infrastructure
 
         private static Type _findHub(string name)
         {
-            return AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(assembly => { try { return assembly.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); } })
+            return Microsoft.Owin.Hosting.WebApp.LoadedTypes()
                 .FirstOrDefault(t => typeof(Hub).IsAssignableFrom(t) && !t.IsAbstract && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
