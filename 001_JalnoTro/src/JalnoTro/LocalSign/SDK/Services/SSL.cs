@@ -50,6 +50,34 @@ namespace JalnoTro.LocalSign.SDK.Services
         /// <summary>Requires admin rights: writes the machine stores and the port binding.</summary>
         public void GenerateSelfSignedSSLCert()
         {
+            RemoveCertFromStores();
+
+            // Mono's store hands some keys back without their private part; such a certificate is
+            // made again with a new key.
+            X509Certificate2 cert = null;
+            for (var attempt = 0; attempt < 10 && !(cert != null && _findLocalSignCerts(StoreName.My).Any(c => c.Thumbprint == cert.Thumbprint && c.HasPrivateKey)); attempt++)
+            {
+                if (cert != null)
+                {
+                    _withStore(StoreName.My, store => store.Remove(cert));
+                }
+                cert = _createCertificate();
+                _withStore(StoreName.My, store => store.Add(cert));
+            }
+
+            _withStore(StoreName.Root, store => store.Add(new X509Certificate2(cert.RawData)));
+
+            var output = new CMD().Run("netsh", $"http add sslcert ipport=0.0.0.0:{Utils.Port} certhash={cert.Thumbprint} appid={AppId}");
+            if (!output.Contains("successfully"))
+            {
+                throw new LocalSignException("Binding the certificate to port " + Utils.Port + " failed: " + output);
+            }
+            LoggingSerivce.Info("Installed and bound the self-signed certificate " + cert.Thumbprint);
+        }
+
+        /// <summary>A new key pair and a certificate for localhost that carries its private key.</summary>
+        private static X509Certificate2 _createCertificate()
+        {
             var random = new SecureRandom();
             var keyGenerator = new RsaKeyPairGenerator();
             keyGenerator.Init(new KeyGenerationParameters(random, 2048));
@@ -78,8 +106,6 @@ namespace JalnoTro.LocalSign.SDK.Services
                 pfx = stream.ToArray();
             }
 
-            RemoveCertFromStores();
-
             var cert = new X509Certificate2(pfx, password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
             if (Type.GetType("Mono.Runtime") != null)
             {
@@ -97,15 +123,7 @@ namespace JalnoTro.LocalSign.SDK.Services
                 }
             }
 
-            _withStore(StoreName.My, store => store.Add(cert));
-            _withStore(StoreName.Root, store => store.Add(new X509Certificate2(cert.RawData)));
-
-            var output = new CMD().Run("netsh", $"http add sslcert ipport=0.0.0.0:{Utils.Port} certhash={cert.Thumbprint} appid={AppId}");
-            if (!output.Contains("successfully"))
-            {
-                throw new LocalSignException("Binding the certificate to port " + Utils.Port + " failed: " + output);
-            }
-            LoggingSerivce.Info("Installed and bound the self-signed certificate " + cert.Thumbprint);
+            return cert;
         }
 
         public void RemoveCertFromStores()
