@@ -96,8 +96,17 @@ namespace LocalSign.Tests
             {
                 // The 1x5 LCD's logical area is 2000 x 1820 once configured: half size fits 1000 x 910;
                 // the pad name is cut to 15 characters.
-                page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 1000, h = 910 }, documentName = "Lease", signatoryName = "Ann" });
+                var signature = new { fieldId = "f1", size = new { w = 1000, h = 910 }, documentName = "Lease", signatoryName = "Ann" };
+                page.Invoke("startSignature", signature);
                 Assert.Contains("\"name\":\"Topaz Signature\"", page.Await("padInformation")[0]);
+
+                // The first point through the sending path is slow (compiling, dynamic binding), and
+                // the 10 ms sampler ticks again meanwhile and repeats points: one goes first, and a
+                // new start clears the pad.
+                TopazPad.Tablet.AddPoint(0, 0);
+                page.Await("signatureData {\"x\":0");
+                page.Invoke("startSignature", signature);
+                var earlier = page.Calls.Count;
 
                 // A sample taken before the first stroke sends a pen-up marker first.
                 TopazPad.Tablet.AddPoint(100, 100);
@@ -111,7 +120,7 @@ namespace LocalSign.Tests
                 {
                     "signatureData {\"x\":50,\"y\":50}", "signatureData {\"x\":100,\"y\":50}",
                     "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":150,\"y\":150}"
-                }, page.Await("signatureData {\"x\":150").Skip(1).SkipWhile(c => c == "signatureData {\"x\":-1,\"y\":-1}"));
+                }, page.Await("signatureData {\"x\":150").Skip(earlier).Where(c => c.StartsWith("signatureData")).SkipWhile(c => c == "signatureData {\"x\":-1,\"y\":-1}"));
                 page.Invoke("stopSignature");
             }
         }
