@@ -198,11 +198,9 @@ namespace LocalSign.Tests
                 Pump(() => signingBox.Visible);
                 page.Invoke("startSignature", new { fieldId = "f1", size = new { w = 667, h = 333 } });
 
-                // Each message goes in a request of its own: one at a time keeps their order.
+                // Sent as the window sends them: each in a request of its own, without waiting.
                 Raise(emulator, "SigningBox_MouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 20, 0));
-                Pump(() => page.Calls.Any(c => c.StartsWith("signatureData")));
                 Raise(emulator, "SigningBox_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, 30, 40, 0));
-                Pump(() => page.Calls.Count(c => c.StartsWith("signatureData")) == 2);
                 ((Button)emulator.Controls.Find("btnToggleConnected", true).Single()).PerformClick();
                 Raise(emulator, "SigningBox_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, 50, 60, 0));
 

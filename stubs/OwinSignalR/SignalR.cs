@@ -90,6 +90,8 @@ namespace Microsoft.AspNet.SignalR
         private readonly object _lock = new object();
         private HttpListenerResponse _stream;
         private int _messageId;
+        private readonly object _order = new object();
+        private int _nextInvocation;
 
         public Connection(IEnumerable<string> hubs)
         {
@@ -124,6 +126,38 @@ namespace Microsoft.AspNet.SignalR
                 {
                     _stream = null;
                     return false;
+                }
+            }
+        }
+
+        /// <summary>Runs a hub invocation after those the client numbered before it (waiting at most
+        /// a second for them), so the hub gets them in the order they were sent.</summary>
+        public T InOrder<T>(string callId, Func<T> invoke)
+        {
+            if (!int.TryParse(callId, out var id))
+            {
+                return invoke();
+            }
+
+            lock (_order)
+            {
+                var deadline = DateTime.UtcNow.AddSeconds(1);
+                while (id > _nextInvocation && DateTime.UtcNow < deadline)
+                {
+                    Monitor.Wait(_order, deadline - DateTime.UtcNow);
+                }
+            }
+
+            try
+            {
+                return invoke();
+            }
+            finally
+            {
+                lock (_order)
+                {
+                    _nextInvocation = Math.Max(_nextInvocation, id + 1);
+                    Monitor.PulseAll(_order);
                 }
             }
         }
@@ -280,7 +314,9 @@ namespace Microsoft.AspNet.SignalR.Infrastructure
                     _reply(context, new { Response = "pong" });
                     break;
                 case "send":
-                    _reply(context, _invoke(token, _readData(context)));
+                    var invocation = JObject.Parse(_readData(context));
+                    var connection = _manager.Get(token);
+                    _reply(context, connection != null ? connection.InOrder((string)invocation["I"], () => _invoke(invocation)) : _invoke(invocation));
                     break;
                 case "abort":
                     _manager.Remove(token);
@@ -326,9 +362,8 @@ namespace Microsoft.AspNet.SignalR.Infrastructure
             }
         }
 
-        private object _invoke(string token, string data)
+        private object _invoke(JObject invocation)
         {
-            var invocation = JObject.Parse(data);
             var callId = (string)invocation["I"];
             try
             {
