@@ -123,7 +123,7 @@ namespace JalnoTro.LocalSign.WinApp
             _tryInstallAction("Starting LocalSign windows app", () =>
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = installFolder + @"\LocalSign.exe";
+                startInfo.FileName = Path.Combine(installFolder, "LocalSign.exe");
                 startInfo.WindowStyle = ProcessWindowStyle.Normal;
                 // With UseShellExecute false the app is started directly as a child of the
                 // installer process, under the installer's account.
