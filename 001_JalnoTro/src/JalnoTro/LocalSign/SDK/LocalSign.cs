@@ -107,7 +107,7 @@ namespace JalnoTro.LocalSign.SDK
 
             if (result == null)
             {
-                result = plugins[0];
+                result = plugins.FirstOrDefault();
             }
 
             return result;
@@ -130,6 +130,7 @@ namespace JalnoTro.LocalSign.SDK
                 return false;
             }
 
+            onOk?.Invoke();
             return true;
         }
 
@@ -232,6 +233,8 @@ namespace JalnoTro.LocalSign.SDK
         public void Dispose()
         {
             ActivePlugin?.Dispose();
+            _server?.Dispose();
+            _server = null;
         }
     }
 }

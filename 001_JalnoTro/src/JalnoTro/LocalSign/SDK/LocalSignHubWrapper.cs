@@ -112,6 +112,7 @@ namespace JalnoTro.LocalSign.SDK
         {
             var padSize = _padPlugin.GetSize();
             
+            PadToSignatureAreaTransform?.Dispose();
             PadToSignatureAreaTransform = new Matrix();
 
             var scaleX = (float)signingAreaSize.Width / padSize.Width;

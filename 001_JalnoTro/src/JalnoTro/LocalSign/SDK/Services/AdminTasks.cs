@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
@@ -75,7 +76,17 @@ namespace JalnoTro.LocalSign.SDK.Services
                 args.Insert(0, taskKey);
                 using (Process process = _startAdminLocalSign(args.ToArray()))
                 {
-                    process.Start();
+                    try
+                    {
+                        process.Start();
+                    }
+                    catch (Win32Exception ex)
+                    {
+                        // Declining the system elevation prompt fails the start, and nothing ran.
+                        LoggingSerivce.Error($@"Failed to start LocalSign as an administrator for admin task '{taskKey}'", ex);
+                        onComplete.Invoke(false);
+                        return true;
+                    }
                     process.WaitForExit();
                     // Only exit code 0 counts as success; HandleAdminTaskOnProgramStart exits with
                     // -1 when the task throws.

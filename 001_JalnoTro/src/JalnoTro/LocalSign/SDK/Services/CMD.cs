@@ -11,7 +11,7 @@ namespace JalnoTro.LocalSign.SDK.Services
         public string Run(string fileName, string args)
         {
 
-            Process process = new Process()
+            using Process process = new Process()
             {
                 StartInfo =
                 {
@@ -26,6 +26,7 @@ namespace JalnoTro.LocalSign.SDK.Services
 
             // Blocks until the process closes its output stream; standard error is not captured.
             string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
             LoggingSerivce.Info($"Running CMD: {fileName} {args}\n Output:\n{output}");
             return output;
         }
