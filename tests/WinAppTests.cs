@@ -88,7 +88,7 @@ namespace LocalSign.Tests
         [Fact]
         public void InstallSetsTheRunValueAndSavesTheConfigFromTheParameters()
         {
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var folder = Path.Combine(Path.GetTempPath(), "Program Files", Guid.NewGuid().ToString());
             var assemblyPath = Path.Combine(folder, "LocalSign.exe");
             GlobalConfig.With(null, null, () =>
             {
@@ -103,8 +103,13 @@ namespace LocalSign.Tests
 
                     using (var run = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
                     {
-                        Assert.Equal(assemblyPath + " -minimizeToTray", run.GetValue("LocalSign"));
+                        Assert.Equal("\"" + assemblyPath + "\" -minimizeToTray", run.GetValue("LocalSign"));
                     }
+
+                    // A reinstall without the parameters keeps the saved settings.
+                    var reinstaller = new Installer { Context = new InstallContext() };
+                    reinstaller.Context.Parameters["assemblyPath"] = assemblyPath;
+                    reinstaller.Run(new Hashtable());
                     var settings = new Config().Settings;
                     Assert.Equal("/Topaz Plugin", settings.ActivePlugin);
                     Assert.Equal("{\"Model\":\"SigLite1X5\"}", settings.PluginSettings);

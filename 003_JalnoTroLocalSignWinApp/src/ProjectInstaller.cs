@@ -54,7 +54,7 @@ namespace JalnoTro.LocalSign.WinApp
             //At the app level, set the registry value that runs this program on startup.
             using (RegistryKey startupRegistryKey = Registry.LocalMachine.OpenSubKey(_startupProgramsRegistry, true))
             {
-                var assemblyValue = assemblyPath + " -minimizeToTray";
+                var assemblyValue = "\"" + assemblyPath + "\" -minimizeToTray";
                 startupRegistryKey?.SetValue(_appName, assemblyValue);
 
                 // Checked after SetValue because the null-conditional call silently does nothing
@@ -103,10 +103,10 @@ namespace JalnoTro.LocalSign.WinApp
             _tryInstallAction("Setting config values from custom parameters passed to msiexec", () =>
             {
                 var config = new Config();
-                // A parameter not passed to msiexec comes back as null and is saved as null,
-                // replacing any earlier value in the global config file.
-                config.Settings.ActivePlugin = _tryGetParam("ActivePlugin");
-                config.Settings.PluginSettings = _tryGetParam("PluginSettings");
+                // A parameter not passed to msiexec comes back as null and keeps the earlier value
+                // in the global config file.
+                config.Settings.ActivePlugin = _tryGetParam("ActivePlugin") ?? config.Settings.ActivePlugin;
+                config.Settings.PluginSettings = _tryGetParam("PluginSettings") ?? config.Settings.PluginSettings;
 
                 config.Save(config.GlobalConfigFile);
             });
