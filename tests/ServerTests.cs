@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Net;
@@ -165,6 +166,26 @@ namespace LocalSign.Tests
         }
 
         [Fact]
+        public void TheDesktopPluginIsDisconnectedOnceItsEmulatorExits()
+        {
+            var plugin = new DesktopPlugin.DesktopPlugin();
+            var disconnected = new ManualResetEventSlim();
+            plugin.Disconnected += disconnected.Set;
+            plugin.Initialize();
+            try
+            {
+                ((Process)typeof(DesktopPlugin.DesktopPlugin).GetField("_emulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin)).Kill();
+
+                Assert.True(disconnected.Wait(10000));
+                Assert.False(plugin.IsConnected());
+            }
+            finally
+            {
+                plugin.Dispose();
+            }
+        }
+
+        [Fact]
         public void TheMainWindowStartsTheConfiguredPluginAndTheServer()
         {
             var topaz = Sdk.LocalSign.GetInstance().GetAvailablePlugins().Single(p => p.PluginPath.EndsWith("TopazPlugin.dll"));
@@ -208,8 +229,13 @@ namespace LocalSign.Tests
                 Assert.Equal(new[] { "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":30,\"y\":40}", "padConnectedChanged false" },
                     page.Await("padConnectedChanged false").Where(c => !c.StartsWith("padConnectedChanged true")));
                 Assert.Single((IList)paths.GetValue(emulator));
+                // The server's clear redraws the window on the window's own thread.
+                var window = Thread.CurrentThread;
+                var redrawnElsewhere = false;
+                emulator.Invalidated += (s, e) => redrawnElsewhere |= Thread.CurrentThread != window;
                 page.Invoke("stopSignature");
                 Pump(() => ((IList)paths.GetValue(emulator)).Count == 0);
+                Assert.False(redrawnElsewhere);
             }
             localSign.Dispose();
         }

@@ -63,6 +63,7 @@ namespace DesktopPlugin
                 _emulator.EnableRaisingEvents = true;
                 _emulator.Exited += (obj, e) =>
                 {
+                    _isConnected = false;
                     Disconnected?.Invoke();
                 };
                 // The pad counts as connected from launch, matching the emulator's toggle, which

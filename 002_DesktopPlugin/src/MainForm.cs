@@ -56,7 +56,7 @@ namespace DesktopPlugin
                     _ipcHub = _connection.CreateHubProxy("emulatorIpcHub");
                     // SignalR hub handlers must be registered before Start, or the server's
                     // ClearSignature calls are not received.
-                    _ipcHub.On("ClearSignature", _clearSignature);
+                    _ipcHub.On("ClearSignature", () => synchronizationContext.Post(o => _clearSignature(), null));
 
 
                     _connection.Reconnected += () =>
