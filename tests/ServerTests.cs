@@ -101,15 +101,6 @@ namespace LocalSign.Tests
                 page.Invoke("startSignature", signature);
                 Assert.Contains("\"name\":\"Topaz Signature\"", page.Await("padInformation")[0]);
 
-                // The first point through the sending path is slow (compiling, dynamic binding), and
-                // the 10 ms sampler ticks again meanwhile and repeats points: one goes first, and a
-                // new start clears the pad.
-                TopazPad.Tablet.AddPoint(0, 0);
-                page.Await("signatureData {\"x\":0");
-                page.Invoke("startSignature", signature);
-                var earlier = page.Calls.Count;
-
-                // A sample taken before the first stroke sends a pen-up marker first.
                 TopazPad.Tablet.AddPoint(100, 100);
                 TopazPad.Tablet.AddPoint(200, 100);
                 // The pen is up for longer than a sampler tick, as a hand lifts it.
@@ -121,7 +112,7 @@ namespace LocalSign.Tests
                 {
                     "signatureData {\"x\":50,\"y\":50}", "signatureData {\"x\":100,\"y\":50}",
                     "signatureData {\"x\":-1,\"y\":-1}", "signatureData {\"x\":150,\"y\":150}"
-                }, page.Await("signatureData {\"x\":150").Skip(earlier).Where(c => c.StartsWith("signatureData")).SkipWhile(c => c == "signatureData {\"x\":-1,\"y\":-1}"));
+                }, page.Await("signatureData {\"x\":150").Where(c => c.StartsWith("signatureData")));
                 page.Invoke("stopSignature");
             }
         }

@@ -64,9 +64,31 @@ namespace LocalSign.Tests
 
                 lock (points)
                 {
-                    // A sample taken before the first stroke sends a pen-up marker first.
-                    Assert.Equal(new[] { new Point(10, 10), new Point(20, 10), new Point(-1, -1), new Point(50, 30), new Point(-1, -1), new Point(60, 40) },
-                        points.SkipWhile(p => p == new Point(-1, -1)));
+                    Assert.Equal(new[] { new Point(10, 10), new Point(20, 10), new Point(-1, -1), new Point(50, 30), new Point(-1, -1), new Point(60, 40) }, points);
+                }
+            });
+        }
+
+        [Fact]
+        public void ASlowReceiverGetsEachPointOnceWhileTicksOverlap()
+        {
+            WithPlugin("SigLite1X5", plugin =>
+            {
+                var points = new List<Point>();
+                // Each point takes longer than the 10 ms sampler interval to pass on.
+                plugin.PointData += (x, y) => { Thread.Sleep(20); lock (points) points.Add(new Point(x, y)); };
+                plugin.StartSignature("f1", null);
+
+                for (var x = 10; x <= 50; x += 10)
+                {
+                    plugin.Pad.AddPoint(x, 10);
+                }
+                Thread.Sleep(500);
+                plugin.StopSignature();
+
+                lock (points)
+                {
+                    Assert.Equal(new[] { 10, 20, 30, 40, 50 }, points.Select(p => p.X));
                 }
             });
         }

@@ -8,6 +8,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Collections;
 using System.Timers;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Web.Helpers;
 using JalnoTro.LocalSign.SDK.Common;
@@ -164,6 +165,8 @@ namespace TopazPlugin
             VerifyDeviceConnectivity();
         }
 
+        // A tick that outlasts the interval overlaps the next one; ticks run one at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         void Sampler_Elapsed(object sender, ElapsedEventArgs e)
         {
             CustomSigPlusNET tablet = this.Tablet;
@@ -236,8 +239,8 @@ namespace TopazPlugin
             }
 
             // Points to the final stroke rather than past it, so later points added to that stroke
-            // are still picked up. With zero strokes this becomes -1 and the loop does not run.
-            this.lastStroke = strokeCount - 1;
+            // are still picked up. With zero strokes it stays at 0, where the first stroke begins.
+            this.lastStroke = Math.Max(strokeCount - 1, 0);
         }
 
         public void Blank()
@@ -562,6 +565,7 @@ namespace TopazPlugin
                     backgroundGraphics.DrawLine(dottedPen,
                         new PointF(this.DeviceInfo.LcdSignatureAreaXStop, this.DeviceInfo.LcdSignatureAreaYStart), // top-right
                         new PointF(this.DeviceInfo.LcdSignatureAreaXStop, this.DeviceInfo.LcdSignatureAreaYStop)); // bottom-right
+                    dottedPen.Dispose();
                 }
 
                 // Solid line at the bottom of the signature box

@@ -160,7 +160,7 @@ namespace WacomSTUPlugin
             // Draw boundary
             if (DeviceInfo.SpecifySignableArea)
             {
-                var pen = new Pen(Color.Black);
+                using var pen = new Pen(Color.Black);
                 pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
                 g.DrawLine(
                     pen,
@@ -364,6 +364,10 @@ namespace WacomSTUPlugin
                     {
                         isConnected = false;
                         Disconnect();
+                    }
+                    else
+                    {
+                        LoggingSerivce.Warn("Error while verifying device connectivity", comex);
                     }
                 }
 
