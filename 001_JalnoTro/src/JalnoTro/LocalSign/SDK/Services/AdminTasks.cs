@@ -95,8 +95,8 @@ namespace JalnoTro.LocalSign.SDK.Services
                 }
                 return true;
             }
-            // False means the user cancelled the elevation prompt and nothing ran; onComplete is
-            // not called.
+            // False means the user cancelled the dialog and nothing ran; onComplete is not
+            // called.
             return false;
         }
 
