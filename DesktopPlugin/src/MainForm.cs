@@ -93,7 +93,7 @@ namespace DesktopPlugin
 
                             // Sent only after Start succeeds, since messages are dropped while the
                             // state is not Connected.
-                            _informConnctedChanged(true);
+                            _informConnectedChanged(true);
                         }
                     }, null);
                 });
@@ -141,12 +141,12 @@ namespace DesktopPlugin
         {
             // Only simulates a disconnect; the hub connection stays open.
             _connected = !_connected;
-            _informConnctedChanged(_connected);
+            _informConnectedChanged(_connected);
 
             _setConnectedButtonStyle();
         }
 
-        private void _informConnctedChanged(bool connected)
+        private void _informConnectedChanged(bool connected)
         {
             SendIPCMessage("OnConnectedChanged", connected);
         }
@@ -154,7 +154,7 @@ namespace DesktopPlugin
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Sent while the connection is still open, so the host learns the pad went away.
-            _informConnctedChanged(false);
+            _informConnectedChanged(false);
         }
 
         private void _setConnectedButtonStyle()

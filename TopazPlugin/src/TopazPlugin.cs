@@ -352,11 +352,11 @@ namespace TopazPlugin
 
         protected void VerifyDeviceConnectivity()
         {
-            TimeSpan elaspedTime = System.TimeSpan.FromSeconds(3);
+            TimeSpan timeout = TimeSpan.FromSeconds(3);
 
             // While points have arrived within the last 3 seconds of signing, the check is
             // skipped, because it toggles the tablet state and would interrupt capture.
-            if (this.Signing && DateTime.UtcNow - this.lastPointTime <= elaspedTime)
+            if (this.Signing && DateTime.UtcNow - this.lastPointTime <= timeout)
             {
                 //Don't run Connectivity checks because we're actively collecting sig data from the device 
             }

@@ -77,10 +77,10 @@ namespace JalnoTro.LocalSign.SDK
         
         private void _sendPadInfo()
         {
-            string text = _padPlugin.GetTabletName();
+            string padName = _padPlugin.GetTabletName();
 
             // Pad names are cut to at most 15 characters before they are sent.
-            var truncatedPadName = (text.Length > 15) ? text.Substring(0, 15) : text;
+            var truncatedPadName = (padName.Length > 15) ? padName.Substring(0, 15) : padName;
 
             _hub.Clients.All.padInformation(new
             {
@@ -151,19 +151,19 @@ namespace JalnoTro.LocalSign.SDK
 
             try
             {
-                var pads = new Point[] { new Point(x, y) };
+                var points = new Point[] { new Point(x, y) };
 
                 // (-1, -1) is passed on untransformed, so the page gets the raw pair and not a
                 // scaled point.
                 if (x != -1 && y != -1)
                 {
-                    PadToSignatureAreaTransform?.TransformPoints(pads);
+                    PadToSignatureAreaTransform?.TransformPoints(points);
                 }
 
                 _hub.Clients.All.signatureData(new
                 {
-                    x = pads[0].X,
-                    y = pads[0].Y
+                    x = points[0].X,
+                    y = points[0].Y
                 });
             }
             catch (Exception ex)
