@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows.Forms;
+using JalnoTro.LocalSign.SDK;
 using JalnoTro.LocalSign.SDK.Services;
 using Microsoft.AspNet.SignalR.Client;
 
@@ -34,7 +35,7 @@ namespace DesktopPlugin
 
             _setConnectedButtonStyle();
 
-            _url = "https://localhost:6584";
+            _url = Utils.LocalSignSignalrUrl;
             _connectToServer();
         }
 

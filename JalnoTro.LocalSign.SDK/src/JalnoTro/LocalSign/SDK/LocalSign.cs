@@ -140,7 +140,7 @@ namespace JalnoTro.LocalSign.SDK
             {
                 try
                 {
-                    var uri = new Uri("https://localhost:6584");
+                    var uri = new Uri(Utils.LocalSignSignalrUrl);
                     s.Connect(uri.Host, uri.Port);
                 }
                 catch (SocketException ex)
@@ -178,7 +178,7 @@ namespace JalnoTro.LocalSign.SDK
 
                     if (this._server == null)
                     {
-                        this._server = WebApp.Start("https://localhost:6584");
+                        this._server = WebApp.Start(Utils.LocalSignSignalrUrl);
                     }
 
                     LocalSignHubWrapper.Instance.Value.Init(ActivePlugin);
