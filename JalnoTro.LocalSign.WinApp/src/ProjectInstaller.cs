@@ -148,7 +148,7 @@ namespace JalnoTro.LocalSign.WinApp
             {
                 using (RegistryKey startupRegistryKey = Registry.LocalMachine.OpenSubKey(_startupProgramsRegistry, true))
                 {
-                    if (startupRegistryKey != null && startupRegistryKey.GetValueNames().Contains<string>(_appName))
+                    if (startupRegistryKey != null && startupRegistryKey.GetValueNames().Contains(_appName))
                     {
                         startupRegistryKey?.DeleteValue(_appName);
                         LoggingSerivce.Info("Successfully removed registry " + _startupProgramsRegistry + @"\" + _appName);
@@ -172,7 +172,7 @@ namespace JalnoTro.LocalSign.WinApp
             _tryInstallAction("Close any running localsign instances", () =>
             {
                 List<Process> processes = Process.GetProcessesByName(_appName).ToList();
-                processes.AddRange(Process.GetProcessesByName(_appEmulatorName).ToList());
+                processes.AddRange(Process.GetProcessesByName(_appEmulatorName));
                 // ToList forces CloseProcess to run on every process before the counts are taken;
                 // without it each Any/Count would close them again.
                 var closeSucceeded = processes.Select(p => ProcessService.CloseProcess(p)).ToList();

@@ -111,7 +111,7 @@ namespace TopazPlugin
                             break;
 
                         default:
-                            throw new NotSupportedException(String.Format("The specified Topaz model '{0}' is not currently supported.", model.ToString()));
+                            throw new NotSupportedException(String.Format("The specified Topaz model '{0}' is not currently supported.", model));
                     }
                 }
 

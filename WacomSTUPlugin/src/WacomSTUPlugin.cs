@@ -68,8 +68,7 @@ namespace WacomSTUPlugin
             if (_Tablet == null)
                 return new Size();
 
-            var DeviceInfo = GetDeviceInfo();
-            return DeviceInfo.SignableSize;
+            return GetDeviceInfo().SignableSize;
         }
 
         public IDictionary<string, string> GetTabletMetadata()
@@ -77,12 +76,10 @@ namespace WacomSTUPlugin
             if (_Tablet == null)
                 return null;
 
-            var Metadata = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "ModelNumber", GetTabletName() },
             };
-            
-            return Metadata;
         }
 
         public string GetTabletName()
@@ -90,8 +87,7 @@ namespace WacomSTUPlugin
             if (_Tablet == null)
                 return null;
 
-            var DeviceInfo = GetDeviceInfo();
-            return $"Wacom {DeviceInfo.Model}";
+            return $"Wacom {GetDeviceInfo().Model}";
         }
 
         public bool IsConnected()

@@ -166,7 +166,7 @@ namespace JalnoTro.LocalSign.SDK
                     {
                         ActivePlugin.Connected -= this._signatureDeviceConnected;
                         ActivePlugin.Disconnected -= this._signatureDeviceDisconnected;
-                        ActivePlugin?.Dispose();
+                        ActivePlugin.Dispose();
                     }
 
                     ActivePlugin = Activator.CreateInstance(PluginInfo.Type) as IPadPlugin;

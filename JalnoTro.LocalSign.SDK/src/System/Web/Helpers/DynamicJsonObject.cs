@@ -13,8 +13,7 @@ namespace System.Web.Helpers {
         }
 
         public DynamicJsonObject() {
-            IDictionary<string, object> _values = new Dictionary<string, object>();
-            this._values = _values.ToDictionary(p => p.Key, p => Json.WrapObject(p.Value), StringComparer.OrdinalIgnoreCase);
+            _values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         }
 
         public override bool TryConvert(ConvertBinder binder, out object result) {

@@ -55,8 +55,8 @@ namespace JalnoTro.LocalSign.SDK.Services
             // Arguments are Base64-encoded because the elevated relaunch joins them with spaces on
             // one command line; Base64 holds no spaces, so each value stays one argument. "a b"
             // becomes "YSBi".
-            List<string> args = arguments?.ToList()
-                .Select(a => Convert.ToBase64String(Encoding.UTF8.GetBytes(a)))
+            List<string> args = arguments
+                ?.Select(a => Convert.ToBase64String(Encoding.UTF8.GetBytes(a)))
                 .ToList() ?? new List<string>();
 
             if (ProcessService.IsRunningAsAdminstrator())//if running as admin run task now
@@ -142,7 +142,6 @@ namespace JalnoTro.LocalSign.SDK.Services
             try
             {
                 args = args
-                    .ToList()
                     .Select(a => Encoding.UTF8.GetString(Convert.FromBase64String(a)))
                     .ToArray();
                 task.Value(args);
