@@ -17,18 +17,15 @@ namespace LocalSign.Tests
 {
     static class TestLayout
     {
-        /// <summary>The test host gives the test domain a base folder without the trailing '/'
-        /// that LocalSign.exe's has; the program appends "Plugins\" to it.</summary>
+        /// <summary>Tests run in the test host's own domain (xunit.runner.json: Mono can crash when
+        /// it unloads a test domain whose threads still run), whose base folder is the host's; the
+        /// program looks for "Plugins\" in its base folder, ending in '/' as LocalSign.exe's does.</summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Initialize()
         {
-            var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            if (!baseDirectory.EndsWith("/"))
-            {
-                // Mono reads the base folder from this setup object and ignores SetData("APPBASE").
-                var setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
-                setup.ApplicationBase = baseDirectory + "/";
-            }
+            // Mono reads the base folder from this setup object and ignores SetData("APPBASE").
+            var setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
+            setup.ApplicationBase = Path.GetDirectoryName(typeof(TestLayout).Assembly.Location) + "/";
         }
     }
 
