@@ -136,7 +136,7 @@ namespace Microsoft.Owin
                 }
                 catch (Exception)
                 {
-                    if (!_listener.IsListening) return;
+                    if (!_listener.IsListening || _disposing.IsCancellationRequested) return;
                     continue;
                 }
 
